@@ -255,7 +255,7 @@ namespace ProcesamientoImagenes {
 				// edge, and whether pos_x or pos_y is positive, which leaves a gap on the left or
 				// top. The first matching test wins, so the order matters, and any combination not
 				// listed falls to 16, which paints the whole window black.
-				if(pos_x + x_nuevo >= (float)width && pos_x > 0 && pos_y + y_nuevo > (float)height &&  pos_y > 0)
+				if(pos_x + x_nuevo >= (float)width && pos_x > 0 && pos_y + y_nuevo >= (float)height &&  pos_y > 0)
 					caso = 1;
 				else if(pos_x + x_nuevo < (float)width && pos_x > 0 && pos_y + y_nuevo < (float)height &&  pos_y <= 0)
 					caso = 2;
@@ -277,7 +277,7 @@ namespace ProcesamientoImagenes {
 					caso = 10;
 				else if(pos_x + x_nuevo >= (float)width && pos_x <= 0 && pos_y + y_nuevo < (float)height && pos_y > 0)
 					caso = 11;
-				else if(pos_x + x_nuevo >= (float)width && pos_x > 0 && pos_y + y_nuevo < (float)height && pos_y > 0)
+				else if(pos_x > 0 && pos_y + y_nuevo < (float)height && pos_y > 0)
 					caso = 12;
 				else if(pos_x + x_nuevo < (float)width && pos_x <= 0 && pos_y + y_nuevo < (float)height && pos_y > 0)
 					caso = 13;

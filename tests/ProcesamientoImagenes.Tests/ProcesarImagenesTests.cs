@@ -82,6 +82,8 @@ public class ProcesarImagenesTests {
 			new Rectangle(0, 0, 200, 150),      // margins right and bottom
 			new Rectangle(50, -20, 300, 200),   // margins left, right and bottom
 			new Rectangle(-20, -10, 500, 400),  // the image covers the window
+			new Rectangle(50, 40, 200, 150),    // a margin on every side
+			new Rectangle(50, 50, 500, 250),    // reaching exactly to the bottom edge
 		};
 		using (Form form = Ventana())
 		using (ProcesarImagenes proc = Procesador(form))
