@@ -97,7 +97,7 @@ void itx_display_conn(connimg *conexion)
 		dx = fdx * conexion->zoom_x;
 	if (fdy * conexion->zoom_y < dy)
 		dy = fdy * conexion->zoom_y;
-	if (dx <= 0 || dy <= 0 || f->x0 < 0 || f->y0 < 0)
+	if (dx <= 0 || dy <= 0)
 		return;
 	if (pantalla == NULL && (pantalla = XOpenDisplay(NULL)) == NULL)
 		return;
