@@ -785,27 +785,29 @@ namespace ProcesamientoImagenes {
 					width_faltante = pos_x;
 					area_negra = (uint)x_nuevo;
 					height_faltante = height - pos_y;
-					// Right strip below the top strip, starting pos_x + zoomed width across.
-					example_buffer = (byte*)Module1.calloc(((uint)width - area_negra - (uint)width_faltante) * (uint)height_faltante,1);								
-					if(example_buffer == null)
-						return -1;
-		
 					area_negra_int = (int)x_nuevo;
-					width_nueva = width - area_negra_int;
-					width_restante = width_nueva - width_faltante;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)height_faltante, 0, 0, (short)width_restante, (short)height_faltante);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(area_negra_int + pos_x), (ushort)pos_y, (short)(width_nueva - pos_x), (short)(height - pos_y), 0);
-					m_hSrvsink = hsvimg;
-					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
-					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
-					Module1.itx_set_display_zoom_img_conn(m_hSrvconn, 1, 1);
-					Module1.itx_display_conn(m_hSrvconn);
-					if(flag_overlay != 0)
-						MostrarInfoOverlay();
-					Module1.itx_delete_img_sink(m_hSrvsink);	
-					Module1.itx_delete_img_conn(m_hSrvconn);
-					Module1.itx_delete_img_src(m_hImgsrc);
-					Module1.free((void*)example_buffer);
+					if(pos_x + x_nuevo < (float)width)
+					{
+						// Right strip below the top strip, starting pos_x + zoomed width across.
+						example_buffer = (byte*)Module1.calloc(((uint)width - area_negra - (uint)width_faltante) * (uint)height_faltante,1);								
+						if(example_buffer == null)
+							return -1;
+						width_nueva = width - area_negra_int;
+						width_restante = width_nueva - width_faltante;
+						m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)height_faltante, 0, 0, (short)width_restante, (short)height_faltante);
+						hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(area_negra_int + pos_x), (ushort)pos_y, (short)(width_nueva - pos_x), (short)(height - pos_y), 0);
+						m_hSrvsink = hsvimg;
+						m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
+						Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
+						Module1.itx_set_display_zoom_img_conn(m_hSrvconn, 1, 1);
+						Module1.itx_display_conn(m_hSrvconn);
+						if(flag_overlay != 0)
+							MostrarInfoOverlay();
+						Module1.itx_delete_img_sink(m_hSrvsink);	
+						Module1.itx_delete_img_conn(m_hSrvconn);
+						Module1.itx_delete_img_src(m_hImgsrc);
+						Module1.free((void*)example_buffer);
+					}
 					// Bottom-left block under the image, as wide as pos_x + zoomed width.
 					example_buffer = (byte*)Module1.calloc(((uint)height - (uint)y_nuevo - (uint)pos_y) * (area_negra + (uint)pos_x),1);
 					if(example_buffer == null)
@@ -829,28 +831,31 @@ namespace ProcesamientoImagenes {
 				}
 
 				// Shared tail for cases 12 to 14: a right strip from the top to the image bottom,
-				// then a full-width bottom band.
+				// unless the image reaches the right edge, then a full-width bottom band.
 				if(caso == 12 || caso == 13 || caso == 14)
 				{
 					area_negra = (uint)y_nuevo;
-					example_buffer = (byte*)Module1.calloc(((uint)width - (uint)x_nuevo - (uint)pos_x) * (area_negra + (uint)pos_y),1);
-					if(example_buffer == null)
-						return -1;
 					area_negra_int = (int)y_nuevo;
-					width_parcial = (int)x_nuevo;
-					width_nueva = width - width_parcial;
-					width_restante = width_nueva - pos_x;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)(pos_y + area_negra_int), 0, 0, (short)width_restante, (short)(pos_y + area_negra_int));
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial + pos_x), 0, (short)(width_nueva - pos_x), (short)(pos_y + area_negra_int), 0);
-					m_hSrvsink = hsvimg;
-					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
-					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
-					Module1.itx_set_display_zoom_img_conn(m_hSrvconn, 1, 1);
-					Module1.itx_display_conn(m_hSrvconn);
-					Module1.itx_delete_img_sink(m_hSrvsink);	
-					Module1.itx_delete_img_conn(m_hSrvconn);
-					Module1.itx_delete_img_src(m_hImgsrc);
-					Module1.free((void*)example_buffer);
+					if(pos_x + x_nuevo < (float)width)
+					{
+						example_buffer = (byte*)Module1.calloc(((uint)width - (uint)x_nuevo - (uint)pos_x) * (area_negra + (uint)pos_y),1);
+						if(example_buffer == null)
+							return -1;
+						width_parcial = (int)x_nuevo;
+						width_nueva = width - width_parcial;
+						width_restante = width_nueva - pos_x;
+						m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)(pos_y + area_negra_int), 0, 0, (short)width_restante, (short)(pos_y + area_negra_int));
+						hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial + pos_x), 0, (short)(width_nueva - pos_x), (short)(pos_y + area_negra_int), 0);
+						m_hSrvsink = hsvimg;
+						m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
+						Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
+						Module1.itx_set_display_zoom_img_conn(m_hSrvconn, 1, 1);
+						Module1.itx_display_conn(m_hSrvconn);
+						Module1.itx_delete_img_sink(m_hSrvsink);	
+						Module1.itx_delete_img_conn(m_hSrvconn);
+						Module1.itx_delete_img_src(m_hImgsrc);
+						Module1.free((void*)example_buffer);
+					}
 					example_buffer = (byte*)Module1.calloc(((uint)height - area_negra - (uint)pos_y) * (uint)width,1);
 					if(example_buffer == null)
 						return -1;
