@@ -127,7 +127,7 @@ namespace ProcesamientoImagenes {
 		/// SetLUT without being copied, so the caller must not free it as well. The pointers are
 		/// not cleared, so this must run only once.
 		/// </summary>
-		private unsafe void aru() {
+		private unsafe void LiberarMemoria() {
 			void* ptr;
 
 			ptr = (void*)buffer_sustraccion;
@@ -1347,7 +1347,7 @@ namespace ProcesamientoImagenes {
 		/// </summary>
 		protected virtual void Dispose (bool b) {				
 			if (b)
-				aru ();
+				LiberarMemoria ();
 		}
 
 		public void Dispose ()
