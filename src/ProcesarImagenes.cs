@@ -232,9 +232,6 @@ namespace ProcesamientoImagenes {
 			{
 				byte* example_buffer = null;
 				sinkimg* hsvimg;
-				short buffer;
-				short buffer1;
-				ushort aux;
 				int caso;
 				uint area_negra;
 				int heigth_resto;
@@ -295,11 +292,10 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(pos_y * width),1);			
 					if(example_buffer == null)
 						return -1;			
-					buffer1 = (short)width;
 					// The library keeps only the pointer, so the buffer is freed after the source
 					// is deleted, never before.
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)pos_y, 0, 0, buffer1, (short)pos_y);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer1, (short)pos_y,0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)pos_y, 0, 0, (short)width, (short)pos_y);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y,0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -334,9 +330,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(width_faltante * height),1);				
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)height;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, (ushort)height, 0, 0, (short)width_faltante, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), buffer, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, (ushort)height, 0, 0, (short)width_faltante, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), (short)height, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -399,9 +394,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(width_faltante * height),1);				
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)height;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, (ushort)height, 0, 0, (short)width_faltante, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), buffer,0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, (ushort)height, 0, 0, (short)width_faltante, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), (short)height,0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -419,13 +413,12 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc(((uint)width - (uint)x_nuevo - (uint)pos_x) * (uint)height,1);
 					if(example_buffer == null)
 						return -1;
-					buffer=(short)height;
 					width_parcial = (int)x_nuevo;
 					width_nueva = width - width_parcial;
 					width_restante = width_nueva - pos_x;
 
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)height, 0, 0, (short)width_restante, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial+pos_x), 0, (short)(width_nueva - pos_x), buffer,0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)height, 0, 0, (short)width_restante, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial+pos_x), 0, (short)(width_nueva - pos_x), (short)height,0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -442,10 +435,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(width_faltante * height),1);				
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)height;
-					aux = (ushort)height;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, aux,0, 0, (short)width_faltante, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), buffer, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_faltante, (ushort)height,0, 0, (short)width_faltante, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)(pos_x), (short)height, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -463,8 +454,8 @@ namespace ProcesamientoImagenes {
 					width_nueva = width - width_parcial;
 					width_restante = width_nueva - pos_x;				
 
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, aux,0, 0, (short)width_restante, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial+pos_x), 0, (short)(width_nueva - pos_x), buffer,0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width_restante, (ushort)height,0, 0, (short)width_restante, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, (ushort)(width_parcial+pos_x), 0, (short)(width_nueva - pos_x), (short)height,0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -484,9 +475,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -508,9 +498,8 @@ namespace ProcesamientoImagenes {
 					height_restante = height - heigth_resto;
 					height_restante = height_restante - height_negra;
 					
-					buffer1 = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, buffer1, (short)height_restante);				
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(heigth_resto+ pos_y), buffer1, (short)( height-heigth_resto - pos_y),0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, (short)width, (short)height_restante);				
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(heigth_resto+ pos_y), (short)width, (short)( height-heigth_resto - pos_y),0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -528,10 +517,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);				
 					if(example_buffer == null)
 						return -1;				
-					buffer = (short)width;
-					aux = (ushort)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8,aux, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8,(ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -549,8 +536,8 @@ namespace ProcesamientoImagenes {
 					height_restante = height - heigth_resto;
 					height_restante = height_restante - height_negra;
 					
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, aux, (ushort)height_restante, 0, 0, buffer, (short)height_restante);				
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(heigth_resto+ pos_y), buffer, (short)( height-heigth_resto - pos_y),0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, (short)width, (short)height_restante);				
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(heigth_resto+ pos_y), (short)width, (short)( height-heigth_resto - pos_y),0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -588,9 +575,8 @@ namespace ProcesamientoImagenes {
 						return -1;
 					height_restante = height - area_negra_int;
 					height_restante = height_restante - pos_y;
-					buffer1 = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, buffer1, (short)height_restante);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(area_negra_int + pos_y), buffer1, (short)(height - area_negra_int - pos_y), 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, (short)width, (short)height_restante);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(area_negra_int + pos_y), (short)width, (short)(height - area_negra_int - pos_y), 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -612,9 +598,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -671,9 +656,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -712,9 +696,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -770,9 +753,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(height_negra * width),1);								
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, buffer, (short)height_negra);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer, (short)pos_y, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_negra, 0, 0, (short)width, (short)height_negra);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)pos_y, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -861,9 +843,8 @@ namespace ProcesamientoImagenes {
 						return -1;
 					height_restante = height - area_negra_int;
 					height_restante = height_restante - pos_y;
-					buffer1 = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, buffer1, (short)height_restante);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(area_negra_int + pos_y), buffer1, (short)(height - area_negra_int - pos_y), 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height_restante, 0, 0, (short)width, (short)height_restante);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, (ushort)(area_negra_int + pos_y), (short)width, (short)(height - area_negra_int - pos_y), 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -881,10 +862,8 @@ namespace ProcesamientoImagenes {
 					example_buffer = (byte*)Module1.calloc((uint)(width*height),1);
 					if(example_buffer == null)
 						return -1;
-					buffer = (short)height;
-					buffer1 = (short)width;
-					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height, 0, 0, buffer1, buffer);
-					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer1, buffer, 0);
+					m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height, 0, 0, (short)width, (short)height);
+					hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)height, 0);
 					m_hSrvsink = hsvimg;
 					m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 					Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
@@ -916,13 +895,9 @@ namespace ProcesamientoImagenes {
 				byte* example_buffer = (byte*)Module1.calloc((uint)(width*height),1);
 				if(example_buffer == null)
 					return -1;
-				short buffer;
-				short buffer1;
 				sinkimg* hsvimg;				
-				buffer = (short)height;
-				buffer1 = (short)width;
-				m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height, 0, 0, buffer1, buffer);
-				hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, buffer1, buffer, 0);
+				m_hImgsrc = Module1.itx_create_host_img_src(0, example_buffer, 8, (ushort)width, (ushort)height, 0, 0, (short)width, (short)height);
+				hsvimg = Module1.itx_create_win_img_sink(handle_ventana, 8, 0, 0, (short)width, (short)height, 0);
 				m_hSrvsink = hsvimg;
 				m_hSrvconn = Module1.itx_create_img_conn(m_hImgsrc, hsvimg);	
 				Module1.itx_set_host_img_src_addr(m_hImgsrc, example_buffer);
