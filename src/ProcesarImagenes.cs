@@ -245,8 +245,8 @@ namespace ProcesamientoImagenes {
 				int area_negra_int;
 
 				// Size of the image on screen. Example: 512 pixels at factor_zoom 1.5 give 768.
-				float x_nuevo = (float)(width_imagen * factor_zoom);
-				float y_nuevo = (float)(height_imagen * factor_zoom);
+				float x_nuevo = width_imagen * factor_zoom;
+				float y_nuevo = height_imagen * factor_zoom;
 				
 				// Cases are chosen from four tests: whether the image overruns the right or bottom
 				// edge, and whether pos_x or pos_y is positive, which leaves a gap on the left or
